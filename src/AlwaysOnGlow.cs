@@ -305,10 +305,10 @@ public class AlwaysOnGlow : MonoBehaviour
 
     const int KindCount = 4;
 
-    const int K_Villager = 0;
-    const int K_Player = 1;
-    const int K_Creature = 2;
-    const int K_Structure = 3;
+    internal const int K_Villager = 0;
+    internal const int K_Player = 1;
+    internal const int K_Creature = 2;
+    internal const int K_Structure = 3;
 
     // Changing a renderer's glow is costly, so the work is budgeted per frame and
     // resumes where it stopped on the next frame. Renderer lookups are cached per

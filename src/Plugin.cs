@@ -2,6 +2,7 @@ using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using BepInEx.Unity.IL2CPP;
+using HarmonyLib;
 
 namespace AlwaysBeSearchin;
 
@@ -38,5 +39,8 @@ public class Plugin : BasePlugin
         BoostStrength = Config.Bind("Plants", "BoostStrength", 1f, "Multiplier on the highlight of the boosted types.");
         BoostTypes = Config.Bind("Plants", "BoostTypes", "",
             "Comma-separated parts of vegetation profile names to boost instead.");
+
+        new Harmony(GUID).PatchAll();
+        AddComponent<AlwaysOnGlow>();
     }
 }
