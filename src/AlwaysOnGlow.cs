@@ -529,7 +529,7 @@ public class AlwaysOnGlow : MonoBehaviour
             }
             if (!k.Excluded) return ModeNone;
             k.Excluded = false;
-            return creature.IsDead ? ModeClear : ModeValue;
+            return ModeClear;
         }
         if (anyOn)
         {
@@ -538,7 +538,7 @@ public class AlwaysOnGlow : MonoBehaviour
         }
         if (!k.Touched) return ModeNone;
         k.Touched = false;
-        return ModeValue;
+        return ModeClear;
     }
 
     // Restorations first, then whichever were seeded since the sweeps

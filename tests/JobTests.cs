@@ -162,10 +162,11 @@ public sealed class JobTests : IDisposable
         Run();
         Assert.Equal(new float?[] { 0f }, Values(deer));
 
+        // Restored renderers follow the global again rather than keep a value of their own.
         Plugin.ExcludeVillagers.Value = false;
         Run();
-        Assert.Equal(new float?[] { 0.25f, 0.25f }, Values(villager));
-        Assert.Equal(new float?[] { 0.25f }, Values(deer));
+        Assert.Equal(new float?[] { null, null }, Values(villager));
+        Assert.Equal(new float?[] { null }, Values(deer));
         Assert.Equal(new float?[] { null }, Values(carcass));
     }
 
@@ -185,8 +186,8 @@ public sealed class JobTests : IDisposable
 
         Plugin.ExcludeStructures.Value = false;
         Run();
-        Assert.Equal(new float?[] { 0.25f }, Values(hut));
-        Assert.Equal(new float?[] { 0.25f }, Values(shed));
+        Assert.Equal(new float?[] { null }, Values(hut));
+        Assert.Equal(new float?[] { null }, Values(shed));
     }
 
     [Fact]
