@@ -1,5 +1,3 @@
-using BepInEx.Unity.IL2CPP.Utils;
-using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.Attributes;
 using SSSGame;
 using SSSGame.Vegetation;

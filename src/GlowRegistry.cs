@@ -1,6 +1,3 @@
-using BepInEx.Unity.IL2CPP.Utils;
-using SSSGame;
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;

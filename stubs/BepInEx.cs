@@ -91,10 +91,3 @@ namespace BepInEx.Unity.IL2CPP
         public T AddComponent<T>() where T : Component => new GameObject("BepInEx").AddComponent<T>();
     }
 }
-
-namespace BepInEx.Unity.IL2CPP.Utils
-{
-    public static class MonoBehaviourExtensions
-    {
-    }
-}
