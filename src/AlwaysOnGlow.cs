@@ -441,14 +441,14 @@ public class AlwaysOnGlow : MonoBehaviour
         }
     }
 
-    [HideFromIl2CppAttribute]
+    [HideFromIl2Cpp]
     void RunBudget(float now, bool anyOn, ref long lookupTicks, ref long writeTicks)
     {
         var budget = RendererBudget;
         var visits = 0;
         var sweptLookups = false;
         // Sampled once per frame rather than per renderer.
-        var @global = Shader.GetGlobalFloat(ValueId);
+        var global = Shader.GetGlobalFloat(ValueId);
 
         while (budget > 0 && visits < MaxVisits)
         {
@@ -480,7 +480,7 @@ public class AlwaysOnGlow : MonoBehaviour
                     k.RendTime = now;
                     lookupTicks += Stopwatch.GetTimestamp() - t0;
                 }
-                k.Mode = ModeFor(k, @global);
+                k.Mode = ModeFor(k, global);
             }
 
             var tw = Stopwatch.GetTimestamp();
@@ -496,7 +496,7 @@ public class AlwaysOnGlow : MonoBehaviour
                     continue;
                 }
                 r.GetPropertyBlock(_mpb);
-                _mpb.SetFloat(ValueId, k.Mode == ModeZero ? 0f : @global);
+                _mpb.SetFloat(ValueId, k.Mode == ModeZero ? 0f : global);
                 r.SetPropertyBlock(_mpb);
             }
             writeTicks += Stopwatch.GetTimestamp() - tw;
@@ -512,8 +512,8 @@ public class AlwaysOnGlow : MonoBehaviour
         }
     }
 
-    [HideFromIl2CppAttribute]
-    static int ModeFor(Known k, float @global)
+    [HideFromIl2Cpp]
+    static int ModeFor(Known k, float global)
     {
         var anyOn = !k.Restoring;
         if (k.Kind == K_Creature)
@@ -541,7 +541,7 @@ public class AlwaysOnGlow : MonoBehaviour
 
     // Restorations first, then whichever were seeded since the sweeps
     // started, then a sweep over everything if there is still budget.
-    [HideFromIl2CppAttribute]
+    [HideFromIl2Cpp]
     Known NextKnown(bool anyOn, ref int visits)
     {
         while (_restore.Count > 0)
