@@ -49,7 +49,7 @@ public class AlwaysOnGlow : MonoBehaviour
     bool _updateFailed;
     bool _lateFailed;
     bool _colorFailed;
-    bool _villagerFailed;
+    bool _exclusionFailed;
     bool _plantFailed;
 
     // The game's own highlight strength per vegetation profile, kept so it can be
@@ -220,7 +220,7 @@ public class AlwaysOnGlow : MonoBehaviour
         var daylight = 1f;
         // NaN when the cycle is unreadable.
         var dayTime = float.NaN;
-        var seated = false;
+        var justFound = false;
         try
         {
             var now = Time.time;
@@ -228,7 +228,7 @@ public class AlwaysOnGlow : MonoBehaviour
             {
                 _nextWeatherLookup = now + 2f;
                 _weather = Object.FindObjectOfType<WeatherSystem>();
-                seated = _weather != null;
+                justFound = _weather != null;
             }
             if (_weather != null)
             {
@@ -247,7 +247,7 @@ public class AlwaysOnGlow : MonoBehaviour
 
         var strength = GlowMath.DayNightStrength(
             Plugin.DayStrength.Value, Plugin.NightStrength.Value, daylight);
-        if (_weather != null && (seated || Time.time >= _nextStrengthLog))
+        if (_weather != null && (justFound || Time.time >= _nextStrengthLog))
         {
             _nextStrengthLog = Time.time + 60f;
             Plugin.Logger.LogInfo($"daylight {daylight:0.###} time {dayTime:0.###} strength {strength:0.###}");
@@ -433,9 +433,9 @@ public class AlwaysOnGlow : MonoBehaviour
             _cur = null;
             for (var kind = 0; kind < KindCount; kind++)
                 _kindOn[kind] = KindExcluded(kind, characters, structures);
-            if (!_villagerFailed)
+            if (!_exclusionFailed)
             {
-                _villagerFailed = true;
+                _exclusionFailed = true;
                 Plugin.Logger.LogWarning("Glow exclusion failed: " + ex);
             }
         }
